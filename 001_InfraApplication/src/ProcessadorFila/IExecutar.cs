@@ -1,0 +1,10 @@
+namespace Infra.Application.ProcessadorFila
+{
+    public interface IExecutar
+    {
+        /// <summary>
+        /// Stops processing after the current item.
+        /// </summary>
+        void FinalizeProcessamento();
+    }
+}

@@ -1,0 +1,80 @@
+using System.IO;
+using System.Reflection;
+using FluentNHibernate.Cfg;
+using FluentNHibernate.Cfg.Db;
+using NHibernate;
+using NHibernate.Cfg;
+using NHibernate.Driver;
+using NHibernate.Tool.hbm2ddl;
+using NHibernate.Connection;
+
+namespace Infra.Persistence.Config.Databases
+{
+    public class OracleConfig : DatabaseConfig
+    {
+        internal OracleConfig()
+        {
+        }
+
+        public override ISessionFactory BuildSessionFactory(string connectionString, string scheme, Assembly assembly)
+        {
+            return Fluently.Configure()
+                .Database(OracleClientConfiguration.Oracle10
+                    .ConnectionString(connectionString)
+                    .Driver<OracleManagedDataClientDriver>()
+                    .Provider<DriverConnectionProvider>()
+                    .Dialect<NHibernate.Dialect.Oracle10gDialect>()
+                    .QuerySubstitutions("true 1, false 0")
+                    .DefaultSchema(scheme)
+                    .ShowSql()
+                    .FormatSql()
+                    .AdoNetBatchSize(500)
+                    .IsolationLevel(System.Data.IsolationLevel.ReadCommitted)
+                )
+                .Mappings(m =>
+                {
+                    // Mappings come from this library's assembly and from the caller's assembly; a
+                    // mapping type found in both would be registered twice.
+                    m.FluentMappings.AddFromAssemblyOf<OracleConfig>();
+                    m.FluentMappings.AddFromAssembly(assembly);
+                })
+                .ExposeConfiguration(config =>
+                {
+                    // Turns off keyword auto-quoting during schema work. Properties.Add throws if
+                    // the key is already present.
+                    config.Properties.Add("hbm2ddl.keywords", "none");
+                    config.SetInterceptor(new NHibernateInterceptor());
+                    BuildSchema(config, scheme);
+                })
+                .BuildSessionFactory();
+        }
+
+        private static void BuildSchema(Configuration config, string scheme)
+        {
+            // Writes the DDL script only when C:\Dev exists and no script for this schema exists
+            // yet, so it is written once and never overwritten.
+            if (Directory.Exists(@"C:\Dev") && !File.Exists(@"C:\Dev\" + scheme + ".sql"))
+            {
+                using (var streamWriter = File.CreateText(@"C:\Dev\" + scheme + ".sql"))
+                    new SchemaExport(config).Execute(true, false, false, null, streamWriter);
+            }
+        }
+
+        public override void CreateDatabase<T>(string connectionString)
+        {
+            Configuration c = Fluently.Configure()
+                .Database(OracleClientConfiguration.Oracle10
+                    .ConnectionString(connectionString)
+                    .ShowSql
+                )
+                .Mappings(m => m.FluentMappings.AddFromAssemblyOf<T>())
+                .BuildConfiguration();
+
+            var schemaExport = new SchemaExport(c);
+
+            // The argument export=true runs the generated DDL on the database, so existing mapped
+            // tables may be dropped and created again.
+            schemaExport.Execute(true, true, false);
+        }
+    }
+}

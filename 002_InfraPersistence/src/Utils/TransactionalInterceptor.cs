@@ -1,0 +1,55 @@
+using System.Linq;
+using Infra.Interceptors;
+using Infra.Persistence.Session;
+
+namespace Infra.Persistence.Utils
+{
+    public class TransactionalInterceptor : IInterceptor
+    {
+        private readonly IUnitOfWork _unitOfWork;
+
+        public TransactionalInterceptor(IUnitOfWork unitOfWork)
+        {
+            _unitOfWork = unitOfWork;
+        }
+
+        public void Intercept(IInvocation invocation)
+        {
+            var transactionalAttribute = FindTransactionalAttribute(invocation);
+
+            if (transactionalAttribute == null)
+            {
+                invocation.Proceed();
+                return;
+            }
+
+            try
+            {
+                _unitOfWork.BeginTransaction(transactionalAttribute.IsolationLevel);
+                invocation.Proceed();
+                _unitOfWork.CommitTransaction();
+            }
+            catch
+            {
+                _unitOfWork.RollbackTransaction();
+                throw;
+            }
+        }
+
+        private static TransactionalAttribute FindTransactionalAttribute(IInvocation invocation)
+        {
+            var concreteMethod = invocation.GetConcreteMethod();
+            var concreteMethodInfo = invocation.InvocationTarget
+                .GetType()
+                .GetMethods()
+                .First(methodInfo => methodInfo.Name == concreteMethod.Name);
+
+            var transactionalAttribute = concreteMethodInfo
+                    .GetCustomAttributes(typeof(TransactionalAttribute), false)
+                    .Select(attr => (TransactionalAttribute) attr)
+                    .FirstOrDefault();
+
+            return transactionalAttribute;
+        }
+    }
+}
