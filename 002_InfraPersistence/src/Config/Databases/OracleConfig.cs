@@ -12,7 +12,7 @@ namespace Infra.Persistence.Config.Databases
 {
     public class OracleConfig : DatabaseConfig
     {
-        internal OracleConfig()
+        public OracleConfig()
         {
         }
 

@@ -11,7 +11,7 @@ namespace Infra.Persistence.Config.Databases
 {
     public class PostgreSQLConfig : DatabaseConfig
     {
-        internal PostgreSQLConfig()
+        public PostgreSQLConfig()
         {
         }
 
