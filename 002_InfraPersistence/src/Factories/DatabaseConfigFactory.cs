@@ -20,7 +20,7 @@ namespace Infra.Persistence.Factories
         {
             switch (databaseType)
             {
-                case DatabaseType.Oracle:
+                case DatabaseType.ORACLE:
                 default:
                     return new OracleConfig().BuildSessionFactory(connectionString, scheme, assembly);
             }
@@ -30,7 +30,7 @@ namespace Infra.Persistence.Factories
         {
             switch (databaseType)
             {
-                case DatabaseType.Oracle:
+                case DatabaseType.ORACLE:
                 default:
                     return new OracleConfig().BuildSessionFactory(connectionString, scheme, GetAssembly(assembly));
             }

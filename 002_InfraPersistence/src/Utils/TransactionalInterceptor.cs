@@ -1,5 +1,5 @@
 using System.Linq;
-using Infra.Interceptors;
+using Castle.DynamicProxy;
 using Infra.Persistence.Session;
 
 namespace Infra.Persistence.Utils

@@ -1,0 +1,16 @@
+// Stand-in for Oracle.ManagedDataAccess (ODP.NET), which can't be had here: the type names that
+// FabricaDeConexao and NHibernate's OracleManagedDataClientDriver use.
+namespace Oracle.ManagedDataAccess.Client
+{
+    public enum OracleDbType
+    {
+        Date,
+        Double,
+        Long,
+        LongRaw,
+        RefCursor,
+        TimeStamp,
+        Varchar2,
+        XmlType
+    }
+}
