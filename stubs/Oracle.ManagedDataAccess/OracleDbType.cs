@@ -4,10 +4,15 @@ namespace Oracle.ManagedDataAccess.Client
 {
     public enum OracleDbType
     {
+        BinaryDouble,
+        BinaryFloat,
+        Blob,
         Date,
         Double,
         Long,
         LongRaw,
+        NChar,
+        NVarchar2,
         RefCursor,
         TimeStamp,
         Varchar2,

@@ -114,7 +114,7 @@ namespace Infra.Persistence.Repositories
 
             if (orderBy != null)
             {
-                queryOver?.OrderBy(orderBy);
+                queryOver = queryOver?.OrderBy(orderBy).Asc;
             }
 
             return queryOver?.List();
