@@ -102,8 +102,8 @@ namespace Infra.Persistence.Factories
                             if (TipoDeBanco == DatabaseType.ORACLE)
                                 ((OracleCommand) command).BindByName = true;
 
-                            // When parametros is null the execution below is inside this block, so
-                            // no command is executed and the call still commits and returns true.
+                            // Each command runs whether or not parameters were given; when they
+                            // were, those whose names occur in this command are bound first.
                             if (parametros != null)
                             {
                                 foreach (Parametro item in parametros)
@@ -116,13 +116,13 @@ namespace Infra.Persistence.Factories
                                     if (command.CommandText.Contains(item.Nome))
                                         command.Parameters.Add(parametro);
                                 }
-
-                                command.ExecuteNonQuery();
-                                // The command object is reused for each statement, so parameters
-                                // bound for the previous SQL must be cleared before the next is
-                                // bound.
-                                command.Parameters.Clear();
                             }
+
+                            command.ExecuteNonQuery();
+                            // The command object is reused for each statement, so parameters
+                            // bound for the previous SQL must be cleared before the next is
+                            // bound.
+                            command.Parameters.Clear();
                         }
 
                         transaction.Commit();
