@@ -38,6 +38,15 @@ namespace Infra.Tests
         /// Cria uma vez, por execução, as tabelas mapeadas neste assembly e a fábrica de sessões.
         /// </summary>
         public static ISessionFactory Fabrica => _fabrica.Value;
+
+        /// <summary>
+        /// Conta, numa sessão nova, as pessoas gravadas com o nome dado.
+        /// </summary>
+        public static long Conte(string nome)
+        {
+            using (var sessao = Fabrica.OpenSession())
+                return sessao.QueryOver<Pessoa>().Where(p => p.Nome == nome).RowCountInt64();
+        }
     }
 
     public class Pessoa : Entity<Pessoa>

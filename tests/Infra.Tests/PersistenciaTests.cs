@@ -20,12 +20,6 @@ namespace Infra.Tests
     {
         private static Repository<Pessoa> Repositorio() => new Repository<Pessoa>(Banco.Fabrica.OpenSession());
 
-        private static long Conte(string nome)
-        {
-            using (var repositorio = Repositorio())
-                return repositorio.Count(p => p.Nome == nome);
-        }
-
         [Fact]
         public void PostgreSQLConfigMapeiaOAssemblyDoChamadorERastreiaOSql()
         {
@@ -34,7 +28,7 @@ namespace Infra.Tests
             Trace.Listeners.Add(ouvinte);
             try
             {
-                Conte("rastreio");
+                Banco.Conte("rastreio");
             }
             finally
             {
@@ -128,8 +122,8 @@ namespace Infra.Tests
                 Assert.True(repositorio.Batch(new[] { new Pessoa { Id = id, Nome = "lote-mesclado" }, new Pessoa { Nome = "lote-novo" } }));
                 Assert.False(repositorio.Batch(new Pessoa[] { null }));
             }
-            Assert.Equal(1, Conte("lote-mesclado"));
-            Assert.Equal(1, Conte("lote-novo"));
+            Assert.Equal(1, Banco.Conte("lote-mesclado"));
+            Assert.Equal(1, Banco.Conte("lote-novo"));
         }
 
         [Fact]
@@ -150,8 +144,8 @@ namespace Infra.Tests
                 sessao.Save(new Pessoa { Nome = "uow-confirmada" });
                 unitOfWork.CommitTransaction();
             }
-            Assert.Equal(0, Conte("uow-desfeita"));
-            Assert.Equal(1, Conte("uow-confirmada"));
+            Assert.Equal(0, Banco.Conte("uow-desfeita"));
+            Assert.Equal(1, Banco.Conte("uow-confirmada"));
         }
 
         public interface IGravacao
@@ -192,8 +186,8 @@ namespace Infra.Tests
                 Assert.Throws<InvalidOperationException>(() => gravacao.Grave("transacional-desfeita", true));
                 Assert.False(gravacao.EmTransacao());
             }
-            Assert.Equal(1, Conte("transacional-confirmada"));
-            Assert.Equal(0, Conte("transacional-desfeita"));
+            Assert.Equal(1, Banco.Conte("transacional-confirmada"));
+            Assert.Equal(0, Banco.Conte("transacional-desfeita"));
         }
     }
 }
