@@ -19,6 +19,7 @@ namespace Infra.Tests
         {
             Assert.Equal(" IN ('d''ava','b')", GeradorDeSql.CrieCondicaoClausulaWhere(new[] { "d'ava", "b" }));
             Assert.Equal(" IN (1,2)", GeradorDeSql.CrieCondicaoClausulaWhere(JArray.Parse("[1, 2]")));
+            Assert.Equal(" IN ('g''ato','cao')", GeradorDeSql.CrieCondicaoClausulaWhere(JArray.Parse("[\"g'ato\",\"cao\"]")));
             Assert.Equal(" = 'o''neil'", GeradorDeSql.CrieCondicaoClausulaWhere("o'neil"));
             Assert.Equal(" = 5", GeradorDeSql.CrieCondicaoClausulaWhere(5));
             Assert.Equal(" IS NULL", GeradorDeSql.CrieCondicaoClausulaWhere(""));

@@ -157,5 +157,27 @@ namespace Infra.Tests
             Assert.Equal(new[] { "a" }, cancelado.Processados);
             Assert.Equal(0, cancelado.QuantidadeDeItensRestantes);
         }
+
+        [Fact]
+        public void ProcessadorFilaRetomaDepoisDeFinalizado()
+        {
+            var finalizado = Interrompa(p => p.FinalizeProcessamento());
+            finalizado.Adicione("d");
+            Assert.True(SpinWait.SpinUntil(() => finalizado.Processados.Count == 4, 5000));
+            Assert.Equal(new[] { "a", "b", "c", "d" }, finalizado.Processados);
+
+            var ativo = new ProcessadorDeTeste();
+            foreach (var item in new[] { "a", "b" })
+                ativo.Adicione(item);
+            Assert.True(SpinWait.SpinUntil(() => ativo.Trabalhador != null, 5000));
+            var trabalhador = ativo.Trabalhador;
+            ativo.FinalizeProcessamento();
+            ativo.Adicione("c");
+            Thread.Sleep(200);
+            Assert.Equal(trabalhador, ativo.Trabalhador);
+            ativo.Portao.Set();
+            Assert.True(SpinWait.SpinUntil(() => ativo.Processados.Count == 3, 5000));
+            Assert.Equal(new[] { "a", "b", "c" }, ativo.Processados);
+        }
     }
 }

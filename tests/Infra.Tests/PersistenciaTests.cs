@@ -120,10 +120,13 @@ namespace Infra.Tests
             using (var repositorio = Repositorio())
             {
                 Assert.True(repositorio.Batch(new[] { new Pessoa { Id = id, Nome = "lote-mesclado" }, new Pessoa { Nome = "lote-novo" } }));
-                Assert.False(repositorio.Batch(new Pessoa[] { null }));
+                Assert.False(repositorio.Batch(new[] { new Pessoa { Nome = "lote-parcial" }, null }));
+                Assert.False(repositorio.Batch(new[] { new Pessoa { Nome = "lote-invalido" }, new Pessoa() }));
             }
             Assert.Equal(1, Banco.Conte("lote-mesclado"));
             Assert.Equal(1, Banco.Conte("lote-novo"));
+            Assert.Equal(0, Banco.Conte("lote-parcial"));
+            Assert.Equal(0, Banco.Conte("lote-invalido"));
         }
 
         [Fact]

@@ -60,12 +60,9 @@ namespace Infra.Application.ProcessadorFila
                 QuantidadeDeItensRestantes = _fila.Count;
                 OnItemAdicionado(filaItem);
                 Monitor.PulseAll(_fila.SyncRoot);
-                // A count of one means the queue was empty and the worker may have exited; Inicie
-                // ignores the call if it is still running.
-                if (_fila.Count == 1)
-                {
-                    Inicie();
-                }
+                // The worker may have exited or been stopped by FinalizeProcessamento; Inicie
+                // ignores the call while it is running and lets a stopped worker still alive go on.
+                Inicie();
             }
         }
         /// <summary>
@@ -137,6 +134,10 @@ namespace Infra.Application.ProcessadorFila
                     return;
                 }
                 _emExecucao = true;
+                if (_thread != null && _thread.IsAlive)
+                {
+                    return;
+                }
                 // A new Thread is a foreground thread, so the process stays alive until this loop
                 // ends.
                 _thread = new Thread(Processe); 
@@ -180,7 +181,7 @@ namespace Infra.Application.ProcessadorFila
             // On cancellation the counter reads zero even if items remain queued.
             if (CancellationToken.IsCancellationRequested)
                 this.QuantidadeDeItensRestantes = 0;
-            // Cleared last so the next Adicione that finds an empty queue can start a new thread.
+            // Cleared last so the next Adicione can start a new thread.
             _emExecucao = false;
         }
     }

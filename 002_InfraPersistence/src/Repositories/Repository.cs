@@ -66,6 +66,7 @@ namespace Infra.Persistence.Repositories
                 catch
                 {
                     transaction.Rollback();
+                    Session.Clear();
                     return false;
                 }
                 finally

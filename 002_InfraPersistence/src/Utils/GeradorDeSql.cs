@@ -18,8 +18,9 @@ namespace Infra.Persistence.Utils
             {
                 var stringBuilder = new StringBuilder();
 
-                foreach (var valor in (IEnumerable)valores)
+                foreach (var item in (IEnumerable)valores)
                 {
+                    var valor = item is JValue ? ((JValue)item).Value : item;
                     stringBuilder.Append(",");
                     stringBuilder.Append(valor is string ? "'" + ((string)valor).Replace("'", "''") + "'" : valor);
                 }
