@@ -179,5 +179,22 @@ namespace Infra.Tests
             Assert.True(SpinWait.SpinUntil(() => ativo.Processados.Count == 3, 5000));
             Assert.Equal(new[] { "a", "b", "c" }, ativo.Processados);
         }
+
+        [Fact]
+        public void ProcessadorFilaProcessaCadaItemAdicionadoQuandoOTrabalhadorTermina()
+        {
+            var processador = new ProcessadorDeTeste();
+            processador.Portao.Set();
+            var processado = new SemaphoreSlim(0);
+            processador.ItemProcessado += (s, e) => processado.Release();
+            var aleatorio = new Random();
+            for (var i = 0; i < 20000; i++)
+            {
+                processador.Adicione("x" + i);
+                Assert.True(processado.Wait(3000), "x" + i);
+                Thread.SpinWait(aleatorio.Next(2000));
+            }
+            Assert.Equal(Enumerable.Range(0, 20000).Select(i => "x" + i), processador.Processados);
+        }
     }
 }

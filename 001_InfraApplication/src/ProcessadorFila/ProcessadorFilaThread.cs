@@ -148,20 +148,24 @@ namespace Infra.Application.ProcessadorFila
         private void Processe()
         {
             QuantidadeDeItensRestantes = 0;
-            while (_fila.Count > 0 && _emExecucao && !CancellationToken.IsCancellationRequested)
+            while (true)
             {
                 var filaItem = default(TEntrada);
                 lock (_fila.SyncRoot)
                 {
-                    if (_fila.Count > 0)
+                    // The stop is decided under the lock, so an Adicione either finds this worker
+                    // still going on or finds no thread and starts a new one.
+                    if (_fila.Count == 0 || !_emExecucao || CancellationToken.IsCancellationRequested)
                     {
-                        filaItem = (TEntrada)_fila.Dequeue();
-                        QuantidadeDeItensRestantes = _fila.Count;
+                        // On cancellation the counter reads zero even if items remain queued.
+                        if (CancellationToken.IsCancellationRequested)
+                            this.QuantidadeDeItensRestantes = 0;
+                        _emExecucao = false;
+                        _thread = null;
+                        return;
                     }
-                    else
-                    {
-                        Monitor.Wait(_fila.SyncRoot);
-                    }
+                    filaItem = (TEntrada)_fila.Dequeue();
+                    QuantidadeDeItensRestantes = _fila.Count;
                 }
                 if (!Equals(filaItem, default(TEntrada)))
                 {
@@ -178,11 +182,6 @@ namespace Infra.Application.ProcessadorFila
                     }
                 }
             }
-            // On cancellation the counter reads zero even if items remain queued.
-            if (CancellationToken.IsCancellationRequested)
-                this.QuantidadeDeItensRestantes = 0;
-            // Cleared last so the next Adicione can start a new thread.
-            _emExecucao = false;
         }
     }
 }
