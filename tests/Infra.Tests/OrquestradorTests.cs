@@ -2,6 +2,7 @@ using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Linq;
+using System.Runtime.CompilerServices;
 using System.Threading;
 using System.Threading.Tasks;
 using Infra.Application.Orquestrador;
@@ -39,6 +40,11 @@ namespace Infra.Tests
         public static readonly ConcurrentQueue<string> Recebidos = new ConcurrentQueue<string>();
 
         public void Execute(Guid identificadorUnico, string dado, CancellationToken cancellationToken = default) => Recebidos.Enqueue(dado);
+    }
+
+    public class ManipuladorQueConta : IBarramento<StrongBox<int>>
+    {
+        public void Execute(Guid identificadorUnico, StrongBox<int> dado, CancellationToken cancellationToken = default) => Interlocked.Increment(ref dado.Value);
     }
 
     public class ProcessadorDeTeste : ProcessadorFilaThread<string>
@@ -108,6 +114,39 @@ namespace Infra.Tests
             Assert.True(retorno.Task.Wait(5000));
             Assert.Equal("segundo", retorno.Task.Result);
             Assert.Equal(new[] { "A" + id, "B" + id }, publicados);
+        }
+
+        [Fact]
+        public void BarramentoEsperaATarefaPublicadaComTokenCancelado()
+        {
+            var barramento = new Barramento();
+            var id = Guid.NewGuid();
+            var contador = new StrongBox<int>();
+            barramento.Registre(id, "C", new Execucao<StrongBox<int>>(new ManipuladorQueConta()));
+
+            barramento.Publique(id, "C", contador, new CancellationToken(true));
+            Assert.True(Task.Run(() => barramento.EspereTasks(id)).Wait(5000));
+            Assert.Equal(1, contador.Value);
+        }
+
+        [Fact]
+        public void BarramentoExecutaCadaRegistroFeitoEnquantoPublica()
+        {
+            var barramento = new Barramento();
+            var id = Guid.NewGuid();
+            var contador = new StrongBox<int>();
+            var registros = Task.Run(() =>
+            {
+                for (var i = 0; i < 20000; i++)
+                    barramento.Registre(id, "D", new Execucao<StrongBox<int>>(new ManipuladorQueConta()));
+            });
+            while (!registros.IsCompleted)
+                barramento.Publique(id, "D", contador);
+            registros.Wait();
+
+            barramento.Publique(id, "D", contador);
+            barramento.EspereTasks(id);
+            Assert.Equal(20000, contador.Value);
         }
 
         [Fact]

@@ -96,7 +96,7 @@ namespace Infra.Application.Orquestrador
                             if (objExecucao.Callback != null)
                                 task.ContinueWith(t => objExecucao.Callback(message), cancellationToken);
 
-                            task.ContinueWith(t => RemovaDaListaTask(t, identificadorUnico), cancellationToken);
+                            task.ContinueWith(t => RemovaDaListaTask(t, identificadorUnico));
                         }
                         else
                         {
@@ -156,29 +156,33 @@ namespace Infra.Application.Orquestrador
         /// </summary>
         public void Registre<T>(System.Guid identificadorUnico, string evento, Execucao<T> execucao)
         {
-            string chave = GereChave(evento, identificadorUnico);
+            // Serialized with Publique on the same static _lock.
+            lock (_lock)
+            {
+                string chave = GereChave(evento, identificadorUnico);
 
-            if (!Execucoes.ContainsKey(chave))
-            {
-                Execucoes.TryAdd(chave, new ArrayList() { execucao });
-            }
-            else
-            {
-                if (!Execucoes[chave].Contains(execucao))
+                if (!Execucoes.ContainsKey(chave))
                 {
-                    Execucoes[chave].Add(execucao);
+                    Execucoes.TryAdd(chave, new ArrayList() { execucao });
                 }
-            }
-
-            if (!Dependencias.ContainsKey(execucao.Identificador))
-            {
-                Dependencias.TryAdd(execucao.Identificador, new List<string>() { chave });
-            }
-            else
-            {
-                if (!Dependencias[execucao.Identificador].Contains(chave))
+                else
                 {
-                    Dependencias[execucao.Identificador].Add(chave);
+                    if (!Execucoes[chave].Contains(execucao))
+                    {
+                        Execucoes[chave].Add(execucao);
+                    }
+                }
+
+                if (!Dependencias.ContainsKey(execucao.Identificador))
+                {
+                    Dependencias.TryAdd(execucao.Identificador, new List<string>() { chave });
+                }
+                else
+                {
+                    if (!Dependencias[execucao.Identificador].Contains(chave))
+                    {
+                        Dependencias[execucao.Identificador].Add(chave);
+                    }
                 }
             }
         }

@@ -12,7 +12,7 @@ namespace Infra.Application.Orquestrador
         {
             Identificador = System.Guid.NewGuid();
             Servico = servico;
-            TaskPai = nameof(TTipo);
+            TaskPai = typeof(TTipo).Name;
         }
 
         /// <summary>
@@ -22,7 +22,7 @@ namespace Infra.Application.Orquestrador
         {
             Servico = servico;
             Identificador = System.Guid.NewGuid();
-            TaskPai = nameof(TTipo);
+            TaskPai = typeof(TTipo).Name;
             Callback = callback;
         }
 

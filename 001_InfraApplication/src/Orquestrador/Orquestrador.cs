@@ -15,6 +15,7 @@ namespace Infra.Application.Orquestrador
         private static Orquestrador _instance;
         private bool _running;
         private IList<Task> _tasks;
+        private readonly HashSet<TarefaAbstrata> _tarefasAssinadas = new HashSet<TarefaAbstrata>();
         private CancellationTokenSource _cancellationTokenSource;
 
         private static readonly object _lock = new object();
@@ -56,7 +57,7 @@ namespace Infra.Application.Orquestrador
         public static bool PodeIniciar(params string[] tasksIgnore)
         {
             var flag = true;
-            Instance._tasks = new List<Task>();
+            Instance._tasks = Instance._tasks ?? new List<Task>();
             foreach (var task in OrquestradorServices.GetTasks())
             {
                 if (!tasksIgnore.Any(x => task.GetType().Name.Contains(x)))
@@ -85,14 +86,18 @@ namespace Infra.Application.Orquestrador
                     }
 
                     Instance.OnInitTask?.Invoke(task.GetType().Name);
-                    task.OnStatus += texto =>
+                    // The task instances are shared by every Start, so each is subscribed only once.
+                    if (Instance._tarefasAssinadas.Add(task))
                     {
-                        Instance.OnStatusTask?.Invoke(task.GetType().Name, texto);
-                    };
-                    task.OnErro += ex =>
-                    {
-                        Instance.OnErroTask?.Invoke(task.GetType().Name, ex.Message);
-                    };
+                        task.OnStatus += texto =>
+                        {
+                            Instance.OnStatusTask?.Invoke(task.GetType().Name, texto);
+                        };
+                        task.OnErro += ex =>
+                        {
+                            Instance.OnErroTask?.Invoke(task.GetType().Name, ex.Message);
+                        };
+                    }
 
                     var t = Task.Factory.StartNew(() => Instance.TaskMonitor(task, Instance._cancellationTokenSource.Token), Instance._cancellationTokenSource.Token);
                     Instance._tasks.Add(t);

@@ -167,7 +167,7 @@ namespace Infra.Application.ProcessadorFila
                     filaItem = (TEntrada)_fila.Dequeue();
                     QuantidadeDeItensRestantes = _fila.Count;
                 }
-                if (!Equals(filaItem, default(TEntrada)))
+                if (filaItem != null)
                 {
                     try
                     {
