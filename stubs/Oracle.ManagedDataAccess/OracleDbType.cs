@@ -8,6 +8,7 @@ namespace Oracle.ManagedDataAccess.Client
         BinaryFloat,
         Blob,
         Date,
+        Decimal,
         Double,
         Long,
         LongRaw,

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Data;
+using System.Globalization;
 using System.Linq;
 using Infra.Lists.Enums;
 using Infra.Persistence.Factories;
@@ -15,7 +16,7 @@ namespace Infra.Tests
 
         public FabricaDeConexaoTests()
         {
-            Banco.Execute("DROP TABLE IF EXISTS FAB_ITEM; CREATE TABLE FAB_ITEM (ID bigint, NOME varchar(50), DURACAO timestamp)");
+            Banco.Execute("DROP TABLE IF EXISTS FAB_ITEM; CREATE TABLE FAB_ITEM (ID bigint, NOME varchar(50), DURACAO timestamp, VALOR numeric)");
         }
 
         private List<string> Itens() => _fabrica.ObtenhaRegistros("SELECT ID, NOME FROM FAB_ITEM ORDER BY ID", r => r["ID"] + " " + r["NOME"]);
@@ -58,6 +59,20 @@ namespace Infra.Tests
 
             Assert.Equal(new[] { "1 a", "2 b", "3 c", "4 d" }, Itens());
             Assert.Equal("0001-01-01 02:00", _fabrica.ObtenhaValor<string>("SELECT to_char(DURACAO, 'YYYY-MM-DD HH24:MI') FROM FAB_ITEM WHERE ID = 3"));
+
+            var cultura = CultureInfo.CurrentCulture;
+            CultureInfo.CurrentCulture = new CultureInfo("pt-BR");
+            try
+            {
+                Assert.True(_fabrica.ExecuteArray("UPDATE FAB_ITEM SET VALOR = :valor WHERE ID = :id",
+                    new Parametro { Nome = ":valor", Valor = new[] { 1.5m, 2.25m }, Tipo = DbType.Decimal },
+                    new Parametro { Nome = ":id", Valor = new[] { 1L, 2L }, Tipo = DbType.Int64 }));
+            }
+            finally
+            {
+                CultureInfo.CurrentCulture = cultura;
+            }
+            Assert.Equal(3.75m, _fabrica.ObtenhaValor<decimal>("SELECT sum(VALOR) FROM FAB_ITEM"));
         }
 
         [Fact]

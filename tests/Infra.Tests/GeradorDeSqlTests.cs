@@ -49,7 +49,10 @@ namespace Infra.Tests
             {
                 var criterio = GeradorDeSql.CrieCriterioInHibernate("Id", new List<long>(valores));
                 Assert.Equal(2, sessao.CreateCriteria<Pessoa>().Add(criterio).List().Count);
-                criterio = SplitHibernateIn.CrieCriterioIn("Id", new List<long>(valores));
+                var lista = new List<long>(valores);
+                criterio = SplitHibernateIn.CrieCriterioIn("Id", lista);
+                Assert.Equal(valores, lista);
+                lista.Clear();
                 Assert.Equal(2, sessao.CreateCriteria<Pessoa>().Add(criterio).List().Count);
             }
         }

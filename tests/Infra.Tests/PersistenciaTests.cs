@@ -153,6 +153,7 @@ namespace Infra.Tests
 
         public interface IGravacao
         {
+            void Grave(string nome);
             void Grave(string nome, bool falhe);
             bool EmTransacao();
         }
@@ -166,6 +167,8 @@ namespace Infra.Tests
                 _sessao = sessao;
             }
 
+            public void Grave(string nome) => Grave(nome, false);
+
             [Transactional]
             public void Grave(string nome, bool falhe)
             {
@@ -174,7 +177,7 @@ namespace Infra.Tests
                 if (falhe) throw new InvalidOperationException(nome);
             }
 
-            public bool EmTransacao() => _sessao.GetCurrentTransaction()?.IsActive == true;
+            bool IGravacao.EmTransacao() => _sessao.GetCurrentTransaction()?.IsActive == true;
         }
 
         [Fact]

@@ -15,6 +15,7 @@ namespace Infra.Persistence.Criterions
             List<T> values)
         {
             AbstractCriterion criterion = null;
+            values = new List<T>(values);
 
             var lenValues = values.Count;
 
@@ -22,9 +23,8 @@ namespace Infra.Persistence.Criterions
             {
                 List<T> tempValues = new List<T>();
                 
-                // Always takes the head of the list and then removes it, so the caller's list is
-                // changed: 2500 values give IN clauses of 999, 999 and 502, and the list ends with
-                // the last 502.
+                // Always takes the head of a copy of the list and then removes it, so the caller's
+                // list is left as it was: 2500 values give IN clauses of 999, 999 and 502.
                 if (lenValues > start + PARAMETER_LIMIT)
                 {
                     tempValues = values.GetRange(0, PARAMETER_LIMIT);

@@ -92,6 +92,7 @@ namespace Infra.Persistence.Factories
                 {
                     connection.Open();
                     IDbTransaction transaction = connection.BeginTransaction();
+                    command.Transaction = transaction;
 
                     try
                     {
@@ -167,10 +168,9 @@ namespace Infra.Persistence.Factories
                         {
                             OracleParameter parametro = cmd.CreateParameter();
                             parametro.ParameterName = item.Nome;
-                            // Every element is turned into a string, so the database converts
-                            // values per the DbType set on the next line, e.g. a date becomes its
-                            // ToString text.
-                            parametro.Value = ((IEnumerable) item.Valor).Cast<object>().Select(n=> n.ToString()).ToArray();
+                            // Every element is bound as it is, so dates and decimals reach the
+                            // database without culture-formatted text.
+                            parametro.Value = ((IEnumerable) item.Valor).Cast<object>().ToArray();
                             
                             parametro.DbType = item.Tipo;
                             parametro.Direction = ParameterDirection.Input;
@@ -563,13 +563,13 @@ namespace Infra.Persistence.Factories
                     
                     string oracleDbType = reader.GetString(1);
                     
-                    // Every NUMBER column maps to Long, so decimal values are sent as integers;
-                    // types not listed here fall through to Varchar2.
+                    // Every NUMBER column maps to Decimal; types not listed here fall through to
+                    // Varchar2.
                     if (oracleDbType == "DATE")
                         tipo = OracleDbType.Date;
                     
                     else if (oracleDbType == "NUMBER")
-                        tipo = OracleDbType.Long;
+                        tipo = OracleDbType.Decimal;
 
                     else if (oracleDbType == "FLOAT")
                         tipo = OracleDbType.Double;

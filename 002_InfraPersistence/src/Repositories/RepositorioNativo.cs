@@ -69,7 +69,7 @@ namespace Infra.Persistence.Repositories
         public virtual bool RegistroExiste<TId>(TId id)
         {
             var conexao = ObtenhaConexao();
-            return conexao.RegistrosExiste(ObtenhaSqlConsultePorId().ToString(), new Parametro[] { new Parametro() { Nome = ColunaId, Valor = id } });
+            return conexao.RegistrosExiste(ObtenhaSqlConsultePorId().ToString(), new Parametro[] { new Parametro() { Nome = string.Format(":{0}", ColunaId), Valor = id } });
         }
         #region Metodos internos
 

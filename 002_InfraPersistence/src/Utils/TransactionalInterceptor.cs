@@ -38,11 +38,7 @@ namespace Infra.Persistence.Utils
 
         private static TransactionalAttribute FindTransactionalAttribute(IInvocation invocation)
         {
-            var concreteMethod = invocation.GetConcreteMethod();
-            var concreteMethodInfo = invocation.InvocationTarget
-                .GetType()
-                .GetMethods()
-                .First(methodInfo => methodInfo.Name == concreteMethod.Name);
+            var concreteMethodInfo = invocation.GetConcreteMethodInvocationTarget();
 
             var transactionalAttribute = concreteMethodInfo
                     .GetCustomAttributes(typeof(TransactionalAttribute), false)
