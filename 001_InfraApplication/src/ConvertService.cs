@@ -17,14 +17,13 @@ namespace Infra.Application
         public static T Convert<T>(this object entidade) where T : new()
         {
 
-            var props = TypeDescriptor.GetProperties(typeof(T)).Cast<PropertyDescriptor>();
-            var props1 = TypeDescriptor.GetProperties(entidade).Cast<PropertyDescriptor>();
+            var propsDestino = TypeDescriptor.GetProperties(typeof(T)).Cast<PropertyDescriptor>();
+            var propsOrigem = TypeDescriptor.GetProperties(entidade).Cast<PropertyDescriptor>();
             var destino = new T();
 
-            foreach (var p in props1)
+            foreach (var p in propsOrigem)
             {
-                var p1 = p;
-                var prop = props.FirstOrDefault(pr => pr.Name == p1.Name);
+                var prop = propsDestino.FirstOrDefault(pr => pr.Name == p.Name);
                 if (prop == null) continue;
                 // ChangeType is tried first, e.g. the string "42" into an int property gives 42;
                 // if that throws, the raw value is assigned, and an error from that second attempt
