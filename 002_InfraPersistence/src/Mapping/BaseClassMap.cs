@@ -18,9 +18,9 @@ namespace Infra.Persistence.Mapping
                 Table(table);
 
             if (string.IsNullOrEmpty(sequence))
-                Id(x => (object)x.Id, id);
+                Id(x => x.Id, id);
             else
-                Id(x => (object)x.Id, id).GeneratedBy.Sequence(sequence);
+                Id(x => x.Id, id).GeneratedBy.Sequence(sequence);
         }
     }
 }
