@@ -38,9 +38,7 @@ namespace Infra.Persistence.Factories
 
         private static Assembly GetAssembly(string name)
         {
-            var atribuicoes = AppDomain.CurrentDomain.GetAssemblies();
-            var atribuicao = atribuicoes.SingleOrDefault(assembly => assembly.GetName().Name.ToUpper() == name.ToUpper());
-            return atribuicao;
+            return AppDomain.CurrentDomain.GetAssemblies().SingleOrDefault(assembly => assembly.GetName().Name.ToUpper() == name.ToUpper());
         }
 
         private static Assembly ObtenhaAssemblyDominio(string assembly)

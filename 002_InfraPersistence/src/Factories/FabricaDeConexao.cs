@@ -519,9 +519,7 @@ namespace Infra.Persistence.Factories
 
                     cmd.CommandText = sql;
 
-                    bool retorno = (cmd.ExecuteNonQuery() > 0);
-
-                    return retorno;
+                    return cmd.ExecuteNonQuery() > 0;
                 }
             }
         }

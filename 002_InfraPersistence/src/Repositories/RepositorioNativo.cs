@@ -123,9 +123,7 @@ namespace Infra.Persistence.Repositories
         protected long ObtenhaSequencial(string sequencial)
         {
             var conexao = ObtenhaConexao();
-            long sequece = conexao.ObtenhaValor<long>(string.Format("SELECT {0}.NEXTVAL FROM DUAL", sequencial));
-
-            return sequece;
+            return conexao.ObtenhaValor<long>(string.Format("SELECT {0}.NEXTVAL FROM DUAL", sequencial));
         }
 
         protected virtual StringBuilder ObtenhaSqlConsultePorId()
