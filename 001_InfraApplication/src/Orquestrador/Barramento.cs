@@ -85,7 +85,7 @@ namespace Infra.Application.Orquestrador
                         {
                             //Executa a Task
                             Task task = Task.Factory.StartNew(() =>
-                                ExecuteComRelection<TMensagem>(objExecucao.Servico.GetType(), identificadorUnico, message, cancellationToken));
+                                ExecuteComReflection<TMensagem>(objExecucao.Servico.GetType(), identificadorUnico, message, cancellationToken));
 
                             //Remove Dependencia
                             Dependencias[objExecucao.Identificador].Remove(chave);
@@ -192,7 +192,7 @@ namespace Infra.Application.Orquestrador
         /// so state on the registered Servico object is not used; without an Execute(Guid,
         /// TMensagem, CancellationToken) nothing runs.
         /// </summary>
-        private void ExecuteComRelection<TMensagem>(System.Type typeInstance, params object[] parameterObject)
+        private void ExecuteComReflection<TMensagem>(System.Type typeInstance, params object[] parameterObject)
         {
             if (typeInstance != null)
             {

@@ -545,15 +545,15 @@ namespace Infra.Persistence.Factories
         /// Maps each column of destTable to an OracleDbType; ALL_TAB_COLUMNS stores names in upper
         /// case, so destTable must match that case.
         /// </summary>
-        private Dictionary<string, OracleDbType> ObtenhaTipoColunas(OracleCommand _comando, string destTable)
+        private Dictionary<string, OracleDbType> ObtenhaTipoColunas(OracleCommand comando, string destTable)
         {
             Dictionary<string, OracleDbType> retorno = new Dictionary<string, OracleDbType>(StringComparer.CurrentCultureIgnoreCase);
             
             // Get the column data types
 
-            _comando.CommandText = "SELECT column_name, data_type FROM ALL_TAB_COLUMNS WHERE TABLE_NAME = :tabela";
-            _comando.Parameters.Add(new OracleParameter("tabela", destTable));
-            using (OracleDataReader reader = _comando.ExecuteReader())
+            comando.CommandText = "SELECT column_name, data_type FROM ALL_TAB_COLUMNS WHERE TABLE_NAME = :tabela";
+            comando.Parameters.Add(new OracleParameter("tabela", destTable));
+            using (OracleDataReader reader = comando.ExecuteReader())
             {
                 while (reader.Read())
                 {
