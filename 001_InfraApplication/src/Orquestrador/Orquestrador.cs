@@ -42,7 +42,7 @@ namespace Infra.Application.Orquestrador
                         if (_instance == null)
                         {
                             _instance = new Orquestrador();
-                            Instance._running = true;
+                            _instance._running = true;
                         }
                     }
                 }
